@@ -40,30 +40,41 @@ public static class MainScene
 
         UiMng ui = Build(managers, canvas);
         StartMng start = Scene<StartMng>("StartScene", canvas, true);
-        start.NoAdsBtn = Add<Button>("NoAdsBtn", start.gameObject);
+        start.NoAdsBtn = On(Add<Button>("NoAdsBtn", start.gameObject), () => start.MenuCtr("adremove"));
         start.NoAdsStrike = Add<Image>("NoAdsStrike", start.NoAdsBtn.gameObject);
         start.PriceText = Add<Text>("PriceText", start.NoAdsBtn.gameObject);
         start.AlertContents = Objs("AlertContents", 2, start.gameObject);
         start.PuurchaseBtns = Objs("PuurchaseBtns", 2, start.AlertContents[0]);
-        start.LoadingObj = Objs("LoadingObj", 1, start.gameObject)[0];
+        start.LoadingObj = Hidden("LoadingObj", start.gameObject);
         start.CircleObj = Make("CircleObj", start.LoadingObj);
 
         SelectMng select = Scene<SelectMng>("SelectScene", canvas, false);
         select.IdInputField = Add<InputField>("IdInputField", select.gameObject);
         select.IdInputField.onValueChanged.AddListener(text => select.TextFieldChangeValue());
-        select.IdSearchBtn = Add<Button>("IdSearchBtn", select.gameObject);
+        select.IdSearchBtn = On(Add<Button>("IdSearchBtn", select.gameObject), () => select.MenuCtr("Search"));
         select.IdSearchBtnStrike = Add<Image>("IdSearchBtnStrike", select.IdSearchBtn.gameObject);
         select.AlertContents = Objs("AlertContents", 2, select.gameObject);
         select.FindAlertContent = Make("FindAlertContent", select.AlertContents[0]);
         select.CharaBtns = Many<Button>("CharaBtns", 7, select.gameObject);
         select.SortBtns = Many<Button>("SortBtns", 2, select.gameObject);
+        for (int i = 0; i < 7; i++)
+        {
+            int no = i;
+            On(select.CharaBtns[i], () => select.CharaTabControl(no));
+            if (i < 2)
+            {
+                On(select.SortBtns[i], () => select.SortTabControl(no));
+            }
+        }
         select.CheckImg = Add<Image>("CheckImg", select.gameObject);
         select.SelectBtn = selectBtn;
         List(select.gameObject, out select.LoadText, out select.Viewport, out select.ScrollCont);
+        On(select.LoadText.GetComponent<Button>(), () => select.MenuCtr("reload"));
 
         UserMng user = Scene<UserMng>("UserScene", canvas, false);
         user.SelectBtn = selectBtn;
         List(user.gameObject, out user.LoadText, out user.Viewport, out user.ScrollCont);
+        On(user.LoadText.GetComponent<Button>(), () => user.MenuCtr("reload"));
 
         CreateMng create = Scene<CreateMng>("CreateScene", canvas, false);
         create.TitleObjs = Objs("TitleObjs", 6, create.gameObject);
@@ -73,6 +84,8 @@ public static class MainScene
         for (int i = 0; i < 6; i++)
         {
             create.SlctTabCovers[i] = Add<Image>("SlctTabCovers" + i, create.SlctTabBtns[i].gameObject);
+            int no = i;
+            On(create.SlctTabBtns[i], () => create.ChangeTab(no));
         }
         create.CharaSlctObj = Make("CharaSlctObj", create.gameObject);
         create.CharaSlctObj.GetComponent<RectTransform>().sizeDelta = new Vector2(640, 200);
@@ -85,19 +98,25 @@ public static class MainScene
             create.CharaViewportConts[i] = Make("CharaViewportConts" + i, create.CharaViewports[i]);
         }
         create.SlctCharaBtn = slctCharaBtn.GetComponent<RectTransform>();
-        create.ObjLocate = Make("ObjLocate", create.gameObject);
+        create.ObjLocate = Locate(create.gameObject);
         create.CreateChara = createChara.GetComponent<RectTransform>();
         create.CreateBtns = Make("CreateBtns", create.gameObject);
         GameObject btns = create.CreateBtns;
         create.SizeBtns = Many<Button>("SizeBtns", 2, btns);
+        On(create.SizeBtns[0], () => create.SizeControl(-1));
+        On(create.SizeBtns[1], () => create.SizeControl(1));
         create.SizeNum = Add<Image>("SizeNum", btns);
         create.SizeCntText = Add<Text>("SizeCntText", btns);
         create.AnglBtns = Many<Button>("AnglBtns", 2, btns);
+        On(create.AnglBtns[0], () => { create.AngleControl(5); create.AngleRepeatStop(); });
+        On(create.AnglBtns[1], () => { create.AngleControl(-5); create.AngleRepeatStop(); });
         create.LapBtns = Many<Button>("LapBtns", 2, btns);
+        On(create.LapBtns[0], () => create.LapControl(-1));
+        On(create.LapBtns[1], () => create.LapControl(1));
         create.LapCntText = Add<Text>("LapCntText", btns);
-        create.RvsBtn = Add<Button>("RvsBtn", btns);
-        create.DelBtn = Add<Button>("DelBtn", btns);
-        create.AnswerBtn = Add<Button>("AnswerBtn", btns).gameObject;
+        create.RvsBtn = On(Add<Button>("RvsBtn", btns), create.ReverseControl);
+        create.DelBtn = On(Add<Button>("DelBtn", btns), create.DeleteObject);
+        create.AnswerBtn = On(Add<Button>("AnswerBtn", btns), create.SetAnswer).gameObject;
         create.PostBtn = Add<Button>("PostBtn", btns);
         create.ResetBtn = Add<Button>("ResetBtn", btns).gameObject;
         create.DraftDelBtn = Add<Button>("DraftDelBtn", btns).gameObject;
@@ -105,13 +124,13 @@ public static class MainScene
         create.CheckObj = Make("CheckObj", create.gameObject);
         create.FindObj = Add<Image>("FindObj", create.CheckObj).gameObject;
         create.EditBtn = Add<Button>("EditBtn", create.CheckObj).gameObject;
-        create.ShareBtn = Add<Button>("ShareBtn", create.CheckObj).gameObject;
+        create.ShareBtn = On(Add<Button>("ShareBtn", create.CheckObj), create.ShareQuestion).gameObject;
         create.IdText = Add<Text>("IdText", create.CheckObj);
 
         GmMng game = Scene<GmMng>("GameScene", canvas, false);
         game.TitleObjs = Objs("TitleObjs", 6, game.gameObject);
         game.IdText = Add<Text>("IdText", game.gameObject);
-        game.ObjLocate = Make("ObjLocate", game.gameObject);
+        game.ObjLocate = Locate(game.gameObject);
         game.ObjLocate.GetComponent<RectTransform>().sizeDelta = new Vector2(640, 800);
         game.CreateChara = createChara.GetComponent<RectTransform>();
         game.AnswerButton = answerButton.GetComponent<RectTransform>();
@@ -119,22 +138,24 @@ public static class MainScene
         game.FindObj = Make("FindObj", game.gameObject);
         game.FindImage = Add<Image>("FindImage", game.FindObj).gameObject;
         game.GmButtons = Make("GmButtons", game.gameObject);
-        game.HintButton = Add<Button>("HintButton", game.GmButtons);
+        game.HintButton = On(Add<Button>("HintButton", game.GmButtons), () => game.MenuCtr("hint"));
         game.HintStrike = Add<Image>("HintStrike", game.HintButton.gameObject);
-        game.FindButton = Add<Button>("FindButton", game.GmButtons);
+        game.FindButton = On(Add<Button>("FindButton", game.GmButtons), () => game.MenuCtr("find"));
         game.FindStrike = Add<Image>("FindStrike", game.FindButton.gameObject);
         game.HintObj = Make("HintObj", game.gameObject);
         game.HintRects = new[] { Make("HintRects0", game.HintObj).GetComponent<RectTransform>(), Make("HintRects1", game.HintObj).GetComponent<RectTransform>() };
         game.ResutlObj = Make("ResutlObj", game.gameObject);
         game.ResutIndexes = Many<Image>("ResutIndexes", 2, game.ResutlObj);
         game.ResultReviewBtns = Many<Button>("ResultReviewBtns", 2, game.ResutlObj);
+        On(game.ResultReviewBtns[0], () => game.ReviewBtnControl("good"));
+        On(game.ResultReviewBtns[1], () => game.ReviewBtnControl("bad"));
         game.ResultReviewText = new Text[2];
         for (int i = 0; i < 2; i++)
         {
             game.ResultReviewText[i] = Add<Text>("ResultReviewText" + i, game.ResultReviewBtns[i].gameObject);
         }
 
-        ui.ResultScene = Objs("ResultScene", 1, canvas)[0];
+        ui.ResultScene = Hidden("ResultScene", canvas);
         ui.RuleScene = Scene<OtherMng>("RuleScene", canvas, false).gameObject;
         ui.CharaScene = Scene<OtherMng>("CharaScene", canvas, false).gameObject;
 
@@ -143,7 +164,7 @@ public static class MainScene
         top.Caption = Add<Image>("Caption", top.gameObject);
         top.LoadingObj = Make("LoadingObj", top.gameObject);
         top.FootStamps = Many<Image>("FootStamps", 3, top.LoadingObj);
-        top.StartBtnObj = Add<Button>("StartBtnObj", top.gameObject).gameObject;
+        top.StartBtnObj = On(Add<Button>("StartBtnObj", top.gameObject), () => top.MenuCtr("start")).gameObject;
         top.BottomObj = Make("BottomObj", top.gameObject);
         top.UserInfo = Add<Text>("UserInfo", top.BottomObj);
         top.AlertContents = Objs("AlertContents", 2, top.gameObject);
@@ -160,8 +181,8 @@ public static class MainScene
         ui.GameScene = game.gameObject;
         ui.TopScene = top.gameObject;
         ui.CoverObj = cover.gameObject;
-        ui.AlertObj = Objs("AlertObj", 1, canvas)[0];
-        ui.LoadObj = Objs("LoadObj", 1, canvas)[0];
+        ui.AlertObj = Hidden("AlertObj", canvas);
+        ui.LoadObj = Hidden("LoadObj", canvas);
 
         canvas.SetActive(true);
         managers.SetActive(true);
@@ -205,8 +226,16 @@ public static class MainScene
     {
         loadText = Add<Text>("LoadText", scene).gameObject;
         loadText.AddComponent<Button>();
-        viewport = Objs("Viewport", 1, scene)[0];
+        viewport = Hidden("Viewport", scene);
         scrollCont = Make("ScrollCont", viewport);
+    }
+
+    // キャラを置く場所：背景のタップは ObjMng が受ける（ゲームでは外れ、作成では選択解除）
+    static GameObject Locate(GameObject scene)
+    {
+        ObjMng background = Add<ObjMng>("ObjLocate", scene);
+        background.gameObject.AddComponent<Button>().onClick.AddListener(background.OnClickControl);
+        return background.gameObject;
     }
 
     static RectTransform SelectButton(GameObject prefabs)
@@ -228,7 +257,7 @@ public static class MainScene
         slct.ReviewText = Add<Text>("ReviewText", slct.gameObject);
         slct.ClearText = Add<Image>("ClearText", slct.gameObject);
         slct.ClearText.enabled = false;
-        slct.DraftObj = Objs("DraftObj", 1, slct.gameObject)[0];
+        slct.DraftObj = Hidden("DraftObj", slct.gameObject);
         return slct.GetComponent<RectTransform>();
     }
 
@@ -245,6 +274,12 @@ public static class MainScene
             sprites.Add(sprite);
         }
         return sprites;
+    }
+
+    static Button On(Button button, UnityEngine.Events.UnityAction call)
+    {
+        button.onClick.AddListener(call);
+        return button;
     }
 
     static T Scene<T>(string name, GameObject canvas, bool active) where T : Component
@@ -280,13 +315,19 @@ public static class MainScene
     }
 
     // 非表示で始まるオブジェクト
+    static GameObject Hidden(string name, GameObject parent)
+    {
+        GameObject go = Make(name, parent);
+        go.SetActive(false);
+        return go;
+    }
+
     static GameObject[] Objs(string name, int count, GameObject parent)
     {
         var items = new GameObject[count];
         for (int i = 0; i < count; i++)
         {
-            items[i] = Make(count == 1 ? name : name + i, parent);
-            items[i].SetActive(false);
+            items[i] = Hidden(name + i, parent);
         }
         return items;
     }
