@@ -17,7 +17,7 @@ public static class VAMPUnitySDK
         void VAMPLoadResult(string placementId, bool success, string adnwName, string message);
     }
 
-    public enum VAMPError { UNKNOWN, NO_ADSTOCK, NO_ADNETWORK, NETWORK_ERROR }
+    public enum VAMPError { UNKNOWN }
 
     const string Network = "StandIn";
     static string placement;

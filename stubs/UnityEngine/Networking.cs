@@ -38,7 +38,6 @@ namespace UnityEngine.Networking
         public int timeout;
         public bool isNetworkError, isHttpError;
         public string error;
-        public long responseCode;
         public DownloadHandler downloadHandler = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri)
@@ -70,13 +69,12 @@ namespace UnityEngine.Networking
                 using (var cancel = new CancellationTokenSource(timeout > 0 ? TimeSpan.FromSeconds(timeout) : Timeout.InfiniteTimeSpan))
                 {
                     HttpResponseMessage response = await client.SendAsync(message, cancel.Token);
-                    responseCode = (long)response.StatusCode;
                     downloadHandler.text = await response.Content.ReadAsStringAsync(cancel.Token);
-                }
-                if (responseCode >= 400)
-                {
-                    isHttpError = true;
-                    error = "HTTP/1.1 " + responseCode;
+                    if ((int)response.StatusCode >= 400)
+                    {
+                        isHttpError = true;
+                        error = "HTTP/1.1 " + (int)response.StatusCode;
+                    }
                 }
             }
             catch (Exception e)

@@ -341,7 +341,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return owner; } internal set { owner = value; } }
         public Transform transform { get { return owner.transform; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
 
         public override string name
         {
@@ -354,18 +353,13 @@ namespace UnityEngine
             return owner.GetComponent<T>();
         }
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return owner.GetComponentsInChildren<T>();
-        }
-
         internal virtual void Remove()
         {
             destroyed = true;
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform parentTransform;
         [NonSerialized] internal List<Transform> children = new List<Transform>();
@@ -441,11 +435,6 @@ namespace UnityEngine
         public Transform Find(string childName)
         {
             return children.Find(c => c.name == childName);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToArray().GetEnumerator();
         }
     }
 
