@@ -104,6 +104,7 @@ public class GmMng : MonoBehaviour
             answerCircle.GetComponent<RectTransform>().sizeDelta = charaSize;
             answerCircle.SetParent(ObjLocate.transform, false);
             this.answerObj = answerCircle.gameObject;
+            createCharaObj.Add(answerCircle.gameObject);
         }
     }
 
