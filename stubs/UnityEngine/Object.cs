@@ -359,7 +359,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component
+    public class Transform : Component, IEnumerable
     {
         [NonSerialized] internal Transform parentTransform;
         [NonSerialized] internal List<Transform> children = new List<Transform>();
@@ -435,6 +435,11 @@ namespace UnityEngine
         public Transform Find(string childName)
         {
             return children.Find(c => c.name == childName);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return children.ToArray().GetEnumerator();
         }
     }
 
