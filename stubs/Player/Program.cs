@@ -55,10 +55,11 @@ static void Command(string[] words)
             }
             return;
     }
-    GameObject go = Find(words[0] == "click" || words[0] == "type" || words[0] == "drag" ? arg : words[0]);
+    string name = words[0] == "click" || words[0] == "type" || words[0] == "drag" ? arg : words[0];
+    GameObject go = Find(name);
     if (go == null)
     {
-        Console.WriteLine("No visible object " + (words[0] == "click" || words[0] == "type" || words[0] == "drag" ? arg : words[0]));
+        Console.WriteLine("No visible object " + name);
     }
     else if (words[0] == "click")
     {

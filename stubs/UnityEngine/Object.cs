@@ -31,11 +31,6 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().Name + ")";
-        }
-
         public static void Destroy(Object obj)
         {
             if (obj == null)
@@ -58,10 +53,6 @@ namespace UnityEngine
             {
                 c.gameObject.components.Remove(c);
                 c.Remove();
-            }
-            else
-            {
-                obj.destroyed = true;
             }
         }
 
