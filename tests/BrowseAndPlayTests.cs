@@ -10,13 +10,6 @@ public abstract class BrowseAndPlayBase : GameTest
 {
     protected const string Json = "{\"answer\": 0, \"question\":[{\"tab\": 0,\"cno\": 1,\"size\": 3,\"angle\": 0,\"reverse\": 1,\"x\": -40,\"y\": 60}]}";
 
-    protected StartMng OpenStart()
-    {
-        Scene<TopMng>(UiMng.mng.TopScene).MenuCtr("start");
-        Run(2);
-        return Scene<StartMng>(UiMng.mng.StartScene);
-    }
-
     protected SelectMng OpenSelect()
     {
         OpenStart().MenuCtr("select");

@@ -62,6 +62,14 @@ public abstract class GameTest : IDisposable
         return scene.GetComponent<T>();
     }
 
+    // タイトルから開始メニューへ
+    protected static StartMng OpenStart()
+    {
+        Scene<TopMng>(UiMng.mng.TopScene).MenuCtr("start");
+        Run(2);
+        return Scene<StartMng>(UiMng.mng.StartScene);
+    }
+
     protected static void ServerDown(bool down)
     {
         Environment.SetEnvironmentVariable("SERVER_URL", down ? "http://127.0.0.1:" + FreePort() : serverUrl);

@@ -17,9 +17,7 @@ public abstract class MakeTest : GameTest
 
     protected static void Start(string menu)
     {
-        Scene<TopMng>(UiMng.mng.TopScene).MenuCtr("start");
-        Run(2);
-        Scene<StartMng>(UiMng.mng.StartScene).MenuCtr(menu);
+        OpenStart().MenuCtr(menu);
         Run(0.5f);
     }
 

@@ -40,7 +40,6 @@ namespace UnityEngine
         {
             Time.frameCount++;
             now += 1.0 / 30;
-            Time.time = (float)now;
             keyDown = pendingKey;
             pendingKey = KeyCode.None;
             var behaviours = new List<MonoBehaviour>();
@@ -92,7 +91,6 @@ namespace UnityEngine
             invokes.Clear();
             Errors.Clear();
             now = 0;
-            Time.time = 0;
             QuitRequested = false;
             pendingKey = keyDown = KeyCode.None;
         }
@@ -200,7 +198,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time { get; internal set; }
+        public static float time { get { return (float)Host.now; } }
         public static float deltaTime { get { return 1f / 30; } }
         public static int frameCount { get; internal set; }
     }
