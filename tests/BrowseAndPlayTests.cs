@@ -228,6 +228,11 @@ public class BrowseAndPlayErrorTests : BrowseAndPlayBase
         TopMng top = Relaunch();
         Assert.True(top.AlertContents[0].activeSelf);
         Assert.False(top.StartBtnObj.activeSelf);
+        // iOS では iOS の版と比べる
+        Server.Settings["AndAppVer"] = "1.0.0";
+        Server.Settings["iOSAppVer"] = "1.1.0";
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        Assert.True(Relaunch().AlertContents[0].activeSelf);
     }
 
     [Fact]

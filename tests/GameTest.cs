@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -14,6 +15,7 @@ public abstract class GameTest : IDisposable
     static QuestionServer server;
     static string serverUrl;
     readonly TextWriter console = Console.Out;
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
     readonly string dataPath = Path.Combine(Path.GetTempPath(), "pandog-" + Guid.NewGuid().ToString("N"));
     protected readonly StringWriter Output = new StringWriter();
 
@@ -32,6 +34,8 @@ public abstract class GameTest : IDisposable
             server.Questions.Clear();
         }
         server.Settings["AndAppVer"] = "1.0.0";
+        server.Settings["iOSAppVer"] = "1.0.0";
+        Application.platform = RuntimePlatform.Android;
         Environment.SetEnvironmentVariable("SERVER_URL", serverUrl);
         Environment.SetEnvironmentVariable("PLAYER_DATA", dataPath);
         Console.SetOut(Output);
@@ -48,6 +52,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        CultureInfo.CurrentCulture = culture;
         Directory.Delete(dataPath, true);
         Assert.Empty(Host.Errors);
     }

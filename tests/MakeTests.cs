@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -197,12 +198,13 @@ public class EditorTests : MakeTest
 {
     static string Fields(JsonElement e)
     {
-        return string.Join(",", new[] { "tab", "cno", "size", "angle", "reverse", "x", "y" }.Select(k => e.GetProperty(k).GetDouble()));
+        return string.Join(",", new[] { "tab", "cno", "size", "angle", "reverse", "x", "y" }.Select(k => e.GetProperty(k).GetRawText()));
     }
 
     [Fact]
     public void MakeAndPost_ServerHoldsEachPlacementAndIdShows()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");     // 小数点がコンマの端末
         CreateMng c = Editor(3);
         GameObject a = Place(3, 0);
         GameObject b = Place(3, 1);
@@ -210,7 +212,7 @@ public class EditorTests : MakeTest
         Press(c.AnglBtns[0]);
         Press(c.LapBtns[0]);
         Press(c.RvsBtn);
-        Drag(b, 30, 40);
+        Drag(b, 30.5f, 40);
         c.ObjectSelect(a);
         Press(c.AnswerBtn);
         Press(c.SizeBtns[0]);
@@ -222,7 +224,7 @@ public class EditorTests : MakeTest
         Assert.Equal((3, CmnMng.UUID), (q.Type, q.Uuid));
         JsonElement root = JsonDocument.Parse(q.Json).RootElement;
         Assert.Equal(1, root.GetProperty("answer").GetInt32());
-        Assert.Equal(new[] { "3,1,6,5,-1,30,40", "3,0,4,-5,1,-10,20" }, root.GetProperty("question").EnumerateArray().Select(Fields));
+        Assert.Equal(new[] { "3,1,6,5,-1,30.5,40", "3,0,4,-5,1,-10,20" }, root.GetProperty("question").EnumerateArray().Select(Fields));
         Assert.True(c.CheckObj.activeSelf);
         Assert.Matches(@"^ID\n\d{4} \d{4} \d{4}$", c.IdText.text);
         Assert.Equal(CreateMng.qID, c.IdText.text.Substring(3).Replace(" ", ""));

@@ -27,7 +27,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -48,6 +48,12 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             return new UnityWebRequest { method = HttpMethod.Post, url = uri, form = formData };
+        }
+
+        // The request lets go of its download handler, as Unity's does when it is disposed
+        public void Dispose()
+        {
+            downloadHandler = null;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()

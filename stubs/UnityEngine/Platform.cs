@@ -12,7 +12,8 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+        // An Android phone; only a test sets another
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
         // スクリプトのアセンブリ（Assembly-CSharp）の版

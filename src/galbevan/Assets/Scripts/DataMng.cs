@@ -131,7 +131,7 @@ public class DataMng : MonoBehaviour {
         else
         {
             string siteSrc = "https://appserver.example/appli/PandogSearch/Property.php";
-            UnityWebRequest request = UnityWebRequest.Get(siteSrc);
+            using UnityWebRequest request = UnityWebRequest.Get(siteSrc);
             request.timeout = 5; // タイムアウト
             yield return request.SendWebRequest();
 
@@ -152,6 +152,9 @@ public class DataMng : MonoBehaviour {
                 Dictionary<string,object> json = Json.Deserialize(request.downloadHandler.text) as Dictionary<string,object>;
                 string os = String.Empty;
                 os = "And";
+                if ( Application.platform == RuntimePlatform.IPhonePlayer ) {
+                    os = "iOS";
+                }
                 CreateWaitCnt = int.Parse ( json["CreateWaitCnt"].ToString () );
                 CreateInterval = int.Parse ( json["CreateInterval"].ToString () );
                 CmnMng.InstWaitCnt = int.Parse ( json["InstWaitCnt"].ToString () );
@@ -175,7 +178,7 @@ public class DataMng : MonoBehaviour {
     IEnumerator PriceCheck()
     {
         string siteSrc = "https://appserver.example/appli/PandogSearch/PriceCheck.php";
-        UnityWebRequest request = UnityWebRequest.Get(siteSrc);
+        using UnityWebRequest request = UnityWebRequest.Get(siteSrc);
         request.timeout = 5; // タイムアウト
         yield return request.SendWebRequest();
 

@@ -672,8 +672,8 @@ public class CreateMng : MonoBehaviour
             json += "\"size\": " + createCharaObjs[caCnt].GetComponent<ObjMng>().size + ",";
             json += "\"angle\": " + createCharaObjs[caCnt].GetComponent<ObjMng>().angle + ",";
             json += "\"reverse\": " + createCharaObjs[caCnt].GetComponent<ObjMng>().reverse + ",";
-            json += "\"x\": " + createCharaObjs[caCnt].GetComponent<RectTransform>().localPosition.x + ",";
-            json += "\"y\": " + createCharaObjs[caCnt].GetComponent<RectTransform>().localPosition.y + "}";
+            json += "\"x\": " + createCharaObjs[caCnt].GetComponent<RectTransform>().localPosition.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+            json += "\"y\": " + createCharaObjs[caCnt].GetComponent<RectTransform>().localPosition.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}";
             createCharaObjs[caCnt].GetComponent<Button>().interactable = false;
         }
         json += "\n\t]\n}";
@@ -714,7 +714,7 @@ public class CreateMng : MonoBehaviour
                 if (UiMng.hideBotFlag)
                 {
                     if (!DataMng.NoAdsFlag) { ADGUnitySDK_BN.showADG(); }
-                    UiMng.mng.Copyright.enabled = false;
+                    UiMng.mng.Copyright.enabled = true;
                 }
                 UiMng.mng.UserScene.GetComponent<UserMng>().Init();
                 gameObject.SetActive(false);
@@ -734,7 +734,7 @@ public class CreateMng : MonoBehaviour
             if (!DataMng.NoAdsFlag) // 広告ない場合は、広告関係の処理省略
             {
                 ADGUnitySDK_BN.showADG();
-                if ((System.DateTime.Now - DateTime.Parse(DataMng.userData["CreateTime"])).Minutes < DataMng.CreateInterval)
+                if ((System.DateTime.Now - DateTime.Parse(DataMng.userData["CreateTime"])).TotalMinutes < DataMng.CreateInterval)
                 {
                     // 時間条件を達成したら、VAMP動画広告を再生
                     if (VAMPUnitySDK.isReady())
