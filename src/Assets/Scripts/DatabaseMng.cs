@@ -39,7 +39,7 @@ public class DatabaseMng : MonoBehaviour
         form.AddField("type", type);
         form.AddField("json", json);
 
-        UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/CreateQ.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/CreateQ.php", form);
         request.timeout = 5;
         yield return request.SendWebRequest();
 
@@ -70,7 +70,7 @@ public class DatabaseMng : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("id", CreateMng.qID);
 
-        UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/DeleteQ.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/DeleteQ.php", form);
         request.timeout = 5;
         yield return request.SendWebRequest();
 
@@ -170,7 +170,7 @@ public class DatabaseMng : MonoBehaviour
             form.AddField("except", "null");
         }
 
-        UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/GetList.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/GetList.php", form);
         request.timeout = 5;
         yield return request.SendWebRequest();
 
@@ -200,7 +200,7 @@ public class DatabaseMng : MonoBehaviour
         }
         else
         {
-            if (request.downloadHandler.text == null || request.downloadHandler.text == "null" || request.downloadHandler.text == string.Empty)
+            if (request.downloadHandler.text == null || request.downloadHandler.text == "null" || request.downloadHandler.text == string.Empty || !(Json.Deserialize(request.downloadHandler.text) is IList))
             {
                 if (mode == "User")
                 {
@@ -276,7 +276,7 @@ public class DatabaseMng : MonoBehaviour
     // 問題データを取得
     private IEnumerator GetQuestionDataControl(string mode, string id)
     {
-        UnityWebRequest request = UnityWebRequest.Get("https://questions.example/appli/PandogSearch/Questions/" + id + ".json");
+        using UnityWebRequest request = UnityWebRequest.Get("https://questions.example/appli/PandogSearch/Questions/" + id + ".json");
         request.timeout = 5;
         yield return request.SendWebRequest();
 
@@ -337,7 +337,7 @@ public class DatabaseMng : MonoBehaviour
         form.AddField("mode", "play");
         form.AddField("id", GmMng.qID);
 
-        UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/EditQ.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/EditQ.php", form);
         request.timeout = 5;
         yield return request.SendWebRequest();
 
@@ -372,7 +372,7 @@ public class DatabaseMng : MonoBehaviour
         form.AddField("type", type);
         form.AddField("time", time);
 
-        UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/EditQ.php", form);
+        using UnityWebRequest request = UnityWebRequest.Post("https://questions.example/appli/PandogSearch/EditQ.php", form);
         request.timeout = 5;
         yield return request.SendWebRequest();
 

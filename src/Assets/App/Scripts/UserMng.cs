@@ -82,7 +82,7 @@ public class UserMng : MonoBehaviour
 		{
 			LoadText.GetComponent<Text>().enabled = false;
 			Viewport.SetActive(true);
-			initFlag = true;
+			initFlag = !networkError;
 		}
 		else if (networkError)
 		{
