@@ -64,7 +64,7 @@ public class GmMng : MonoBehaviour
 
     public void CharaObjCreate(int cnt, int ano, int tab, int cno, int size, int angle, int reverse, float x, float y)
     {
-        RectTransform rect = Instantiate(CreateChara) as RectTransform;
+        RectTransform rect = Instantiate(CreateChara);
         rect.GetComponent<ObjMng>().tab = tab;
         rect.GetComponent<ObjMng>().cno = cno;
         rect.GetComponent<ObjMng>().size = size;
@@ -79,7 +79,7 @@ public class GmMng : MonoBehaviour
 
         if(cnt == ano)
         {
-            RectTransform answerCircle = Instantiate(AnswerButton) as RectTransform;
+            RectTransform answerCircle = Instantiate(AnswerButton);
             answerCircle.name = "AnswerObj";
             answerCircle.GetComponent<ObjMng>().answer = true;
             answerCircle.GetComponent<ObjMng>().tab = tab;
@@ -247,7 +247,7 @@ public class GmMng : MonoBehaviour
             , UiMng.cvsRatio.y * Input.mousePosition.y - (UiMng.cvsSize.y - ObjLocate.GetComponent<RectTransform>().sizeDelta.y) / 2
             );
         AnswerCircle.anchoredPosition = new Vector2(touchPos.x, touchPos.y);
-        RectTransform circle = Instantiate(AnswerCircle) as RectTransform;
+        RectTransform circle = Instantiate(AnswerCircle);
         circle.SetParent(ObjLocate.transform, false);
         this.answerCircle = circle;
 

@@ -89,7 +89,7 @@ public class SelectMng : MonoBehaviour
 
     public void SelectBtnCreate(int qType, string qID, int playCnt, int goodCnt, int badCnt)
     {
-        RectTransform rect = Instantiate(SelectBtn) as RectTransform;
+        RectTransform rect = Instantiate(SelectBtn);
         SlctObjMng slct = rect.GetComponent<SlctObjMng>();
         slct.qType = qType; 
         slct.qID = qID;
@@ -208,7 +208,7 @@ public class SelectMng : MonoBehaviour
             Destroy(findAlertObj);
         }
 
-        RectTransform rect = Instantiate(SelectBtn) as RectTransform;
+        RectTransform rect = Instantiate(SelectBtn);
         SlctObjMng slct = rect.GetComponent<SlctObjMng>();
         slct.qType = qType;
         slct.qID = qID;

@@ -12,7 +12,7 @@ public class CoverMng : MonoBehaviour {
 
     void OnEnable () {
         Caption.enabled = false;
-        Color32 tempColor = (Color32)GetComponent<Image>().color;
+        Color32 tempColor = GetComponent<Image>().color;
         tempColor.a = 255;
         GetComponent<Image>().color = tempColor;
         int SetIndex = UnityEngine.Random.Range(0, DataMng.mng.CaptionImg.Count);
@@ -48,7 +48,7 @@ public class CoverMng : MonoBehaviour {
         iTween.ValueTo(this.gameObject, iTween.Hash(
             "from", 255,
             "to", 0,
-            "time", (double)1,
+            "time", 1.0,
             "onupdatetarget", this.gameObject,
             "onupdate", "ChangeColor",
             "oncompletetarget", this.gameObject,
@@ -63,7 +63,7 @@ public class CoverMng : MonoBehaviour {
     }
     public void ChangeColor( float trans )
     {
-        Color32 tempColor = (Color32)GetComponent<Image>().color;
+        Color32 tempColor = GetComponent<Image>().color;
         tempColor.a = (byte)trans;
         GetComponent<Image>().color = tempColor;
     }

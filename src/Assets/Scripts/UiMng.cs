@@ -84,7 +84,7 @@ public class UiMng : MonoBehaviour {
 
     [SerializeField]int targetWidth = 640;
     float pixelsToUnits = 100f;
-    float Ratio = (float)Screen.width/(float)Screen.height;
+    float Ratio = (float)Screen.width/Screen.height;
     void OnEnable()
     {
         mng = this;
@@ -104,10 +104,10 @@ public class UiMng : MonoBehaviour {
 
         Camera.main.orthographicSize = height / pixelsToUnits / 2;
 
-        scrnRatio = (float)Screen.height/(float)Screen.width;
-        scrnMag = Mathf.Floor((float)(Screen.width/320));
+        scrnRatio = (float)Screen.height/Screen.width;
+        scrnMag = Mathf.Floor(Screen.width/320);
         DispS = Mathf.Min( Screen.width, Screen.height ) / ( targetWidth / 2f );
-        dpiMag = (float)Screen.dpi/320;
+        dpiMag = Screen.dpi/320;
 
         screenW = Screen.width/DispS*2;
         screenH = Screen.height/DispS*2;

@@ -24,7 +24,7 @@ public class TopMng : MonoBehaviour
         Caption.SetNativeSize();
         Caption.enabled = true;
 
-        var col = (Color32)this.gameObject.GetComponent<Image>().color;
+        Color32 col = this.gameObject.GetComponent<Image>().color;
         col.a = 255;
         this.gameObject.GetComponent<Image>().color = col;
         StartBtnObj.SetActive(false);
@@ -132,7 +132,7 @@ public class TopMng : MonoBehaviour
 
     public void ChangeColor(float trans)
     {
-        Color32 col = (Color32)this.gameObject.GetComponent<Image>().color;
+        Color32 col = this.gameObject.GetComponent<Image>().color;
         col.a = (byte)trans;
         this.gameObject.GetComponent<Image>().color = col;
     }
