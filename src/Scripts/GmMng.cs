@@ -241,7 +241,6 @@ public class GmMng : MonoBehaviour
         {
             Destroy(answerCircle.gameObject);
         }
-        Vector3 tempVec = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, Input.mousePosition.z));
         Vector2 touchPos = new Vector2(
             UiMng.cvsRatio.x * Input.mousePosition.x - (UiMng.cvsSize.x - ObjLocate.GetComponent<RectTransform>().sizeDelta.x) / 2
             , UiMng.cvsRatio.y * Input.mousePosition.y - (UiMng.cvsSize.y - ObjLocate.GetComponent<RectTransform>().sizeDelta.y) / 2

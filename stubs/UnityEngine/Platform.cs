@@ -120,14 +120,6 @@ namespace UnityEngine
         {
             get { return GameObject.FindGameObjectsWithTag("MainCamera").FirstOrDefault()?.GetComponent<Camera>(); }
         }
-
-        // 正投影：画面中央が原点、高さの半分が orthographicSize
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            float unit = orthographicSize / (Screen.height / 2f);
-            Vector3 pos = transform.position;
-            return new Vector3(pos.x + (p.x - Screen.width / 2f) * unit, pos.y + (p.y - Screen.height / 2f) * unit, p.z);
-        }
     }
 
     public sealed class Canvas : Behaviour

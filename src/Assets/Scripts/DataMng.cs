@@ -150,8 +150,7 @@ public class DataMng : MonoBehaviour {
             {
                 // JSON形式の文字列を解析
                 Dictionary<string,object> json = Json.Deserialize(request.downloadHandler.text) as Dictionary<string,object>;
-                string os = String.Empty;
-                os = "And";
+                string os = "And";
                 if ( Application.platform == RuntimePlatform.IPhonePlayer ) {
                     os = "iOS";
                 }

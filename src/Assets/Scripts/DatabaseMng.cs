@@ -297,7 +297,6 @@ public class DatabaseMng : MonoBehaviour
             {
                 Dictionary<string, object> quest = Json.Deserialize(request.downloadHandler.text) as Dictionary<string, object>;
                 int ans = int.Parse(quest["answer"].ToString());
-                IList charaList = (IList)Json.Deserialize(quest["question"].ToString());
                 int count = 0;
 
                 foreach (IDictionary charas in (IList)quest["question"])

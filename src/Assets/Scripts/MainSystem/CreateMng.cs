@@ -180,12 +180,10 @@ public class CreateMng : MonoBehaviour
             string json = DataMng.draftDict[qID];
             var draftDict = Json.Deserialize(json) as Dictionary<string, object>;
             int answerFoundCnt = int.Parse(draftDict["answer"].ToString());
-            var questionObj = Json.Deserialize(draftDict["question"].ToString()) as IList;
             int questionCnt = 0;
-            foreach (var question in (IList)draftDict["question"])
+            foreach (IDictionary question in (IList)draftDict["question"])
             {
-                var question2 = question as IDictionary;
-                CharaObjCreate(questionCnt, answerFoundCnt, int.Parse(question2["tab"].ToString()), int.Parse(question2["cno"].ToString()), int.Parse(question2["size"].ToString()), int.Parse(question2["angle"].ToString()), int.Parse(question2["reverse"].ToString()), float.Parse(question2["x"].ToString()), float.Parse(question2["y"].ToString()));
+                CharaObjCreate(questionCnt, answerFoundCnt, int.Parse(question["tab"].ToString()), int.Parse(question["cno"].ToString()), int.Parse(question["size"].ToString()), int.Parse(question["angle"].ToString()), int.Parse(question["reverse"].ToString()), float.Parse(question["x"].ToString()), float.Parse(question["y"].ToString()));
                 questionCnt++;
             }
             ResetBtn.SetActive(false);
@@ -495,7 +493,6 @@ public class CreateMng : MonoBehaviour
         {
             ObjMng objMng = slctCharaObj.GetComponent<ObjMng>();
             slctCharaObj.GetComponent<Image>().SetNativeSize();
-            Vector2 sizeOld = slctCharaObj.GetComponent<RectTransform>().sizeDelta;
             slctCharaObj.GetComponent<RectTransform>().sizeDelta = new Vector2(objMng.minSize.x + (objMng.ave.x * (objSize - 1)), objMng.minSize.y + (objMng.ave.y * (objSize - 1)));
             slctCharaObj.GetComponent<ObjMng>().size = objSize;
         }
