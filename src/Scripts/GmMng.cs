@@ -79,16 +79,16 @@ public class GmMng : MonoBehaviour
 
         if(cnt == ano)
         {
-            RectTransform answerCircle = Instantiate(AnswerButton);
-            answerCircle.name = "AnswerObj";
-            answerCircle.GetComponent<ObjMng>().answer = true;
-            answerCircle.GetComponent<ObjMng>().tab = tab;
-            answerCircle.GetComponent<ObjMng>().cno = cno;
-            answerCircle.GetComponent<ObjMng>().size = size;
-            answerCircle.GetComponent<ObjMng>().angle = angle;
-            answerCircle.GetComponent<ObjMng>().reverse = reverse;
-            answerCircle.GetComponent<ObjMng>().Init();
-            answerCircle.GetComponent<RectTransform>().anchoredPosition = new Vector2(x, y);
+            RectTransform answer = Instantiate(AnswerButton);
+            answer.name = "AnswerObj";
+            answer.GetComponent<ObjMng>().answer = true;
+            answer.GetComponent<ObjMng>().tab = tab;
+            answer.GetComponent<ObjMng>().cno = cno;
+            answer.GetComponent<ObjMng>().size = size;
+            answer.GetComponent<ObjMng>().angle = angle;
+            answer.GetComponent<ObjMng>().reverse = reverse;
+            answer.GetComponent<ObjMng>().Init();
+            answer.GetComponent<RectTransform>().anchoredPosition = new Vector2(x, y);
             Vector2 charaSize = rect.GetComponent<RectTransform>().sizeDelta;
             if (Mathf.Max(charaSize.x, charaSize.y) < 50f)
             {
@@ -101,10 +101,10 @@ public class GmMng : MonoBehaviour
                     charaSize.y = 50f;
                 }
             }
-            answerCircle.GetComponent<RectTransform>().sizeDelta = charaSize;
-            answerCircle.SetParent(ObjLocate.transform, false);
-            this.answerObj = answerCircle.gameObject;
-            createCharaObj.Add(answerCircle.gameObject);
+            answer.GetComponent<RectTransform>().sizeDelta = charaSize;
+            answer.SetParent(ObjLocate.transform, false);
+            this.answerObj = answer.gameObject;
+            createCharaObj.Add(answer.gameObject);
         }
     }
 

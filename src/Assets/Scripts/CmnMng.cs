@@ -17,7 +17,7 @@ public class CmnMng : MonoBehaviour, VAMPUnitySDK.IVAMPListener, VAMPUnitySDK.IV
     
     #region インタースティシャル広告用
 
-    // インタースティシャル広告の待機一バウンズ
+    // インタースティシャル広告の待機上限
     public static int InstWaitCnt;
     // インタースティシャル広告の待機カウンタ
     public static int InstCnt;
@@ -28,7 +28,7 @@ public class CmnMng : MonoBehaviour, VAMPUnitySDK.IVAMPListener, VAMPUnitySDK.IV
     private void Awake () {
         if ( !PlayerPrefs.HasKey ( "setUUIDmock" ) )
         {
-            makeUUIDmock();
+            makeUUID();
         }
         else
         {
@@ -40,7 +40,7 @@ public class CmnMng : MonoBehaviour, VAMPUnitySDK.IVAMPListener, VAMPUnitySDK.IV
     /// <summary>
     /// UUID製造
     /// </summary>
-    private void makeUUIDmock()
+    private void makeUUID()
     {
         Functions.makeUUID();
 

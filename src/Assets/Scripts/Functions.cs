@@ -70,11 +70,11 @@ public class Functions : MonoBehaviour
     public static Texture2D ReadTexture(string path, int width, int height)
     {
         byte[] textureBytes = File.ReadAllBytes(path);
-        Texture2D dleTexture = new Texture2D(width, height);
-        dleTexture.LoadImage(textureBytes);
-        dleTexture.filterMode = FilterMode.Bilinear;
+        Texture2D texture = new Texture2D(width, height);
+        texture.LoadImage(textureBytes);
+        texture.filterMode = FilterMode.Bilinear;
 
-        return dleTexture;
+        return texture;
     }
 
 

@@ -692,17 +692,17 @@ public class CreateMng : MonoBehaviour
                 break;
 
             case "save":
-                string url = System.DateTime.UtcNow.ToString("yyssHHddMMmm");
+                string draftID = System.DateTime.UtcNow.ToString("yyssHHddMMmm");
 
                 if (mode == "Create")
                 {
-                    DataMng.draftTypeDict.Add(url, qType);
-                    DataMng.draftDict.Add(url, json);
+                    DataMng.draftTypeDict.Add(draftID, qType);
+                    DataMng.draftDict.Add(draftID, json);
                 }
                 else
                 {
                     if (DataMng.draftDict.ContainsKey(qID)) { DataMng.draftDict[qID] = json; }
-                    else { DataMng.draftDict.Add(url, json); }
+                    else { DataMng.draftDict.Add(draftID, json); }
                 }
                 UserMng.initFlag = false;
                 DataMng.Save();
