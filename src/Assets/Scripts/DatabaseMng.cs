@@ -200,7 +200,7 @@ public class DatabaseMng : MonoBehaviour
         }
         else
         {
-            if (request.downloadHandler.text == null || request.downloadHandler.text == "null" || request.downloadHandler.text == string.Empty || !(Json.Deserialize(request.downloadHandler.text) is IList))
+            if (request.downloadHandler.text == null || request.downloadHandler.text == "null" || request.downloadHandler.text == string.Empty || !(Json.Deserialize(request.downloadHandler.text) is IList serchList))
             {
                 if (mode == "User")
                 {
@@ -224,8 +224,6 @@ public class DatabaseMng : MonoBehaviour
             }
             else
             {
-                IList serchList = (IList)Json.Deserialize(request.downloadHandler.text);
-
                 foreach (IDictionary y in serchList)
                 {
                     if (mode == "User")
